@@ -201,5 +201,15 @@ namespace Cal.CalDB.SQLite
             if (eventHandler != null)
                 eventHandler((object) this, new PropertyChangedEventArgs(propertyName));
         }
+
+        public string[] PropertyNames
+        {
+            get { return CalDB_PropertyNames.CalibrationNames; }
+        }
+
+        public IFieldValue GetPropertyValue(string propertyName)
+        {
+            return FieldValueReflectorProperty.GetPropertyValue(this, propertyName);
+        }
     }
 }

@@ -1,0 +1,10 @@
+namespace Cal.CalIO
+{
+    /// <summary>
+    /// A field's value for a report.
+    /// </summary>
+    public interface IFieldValue
+    {
+        object Value { get; }
+    }
+}
