@@ -43,6 +43,8 @@ namespace Cal.CalDB.SQLite
                 conn.Open();
                 SQLiteCommand comm = new SQLiteCommand("SELECT * FROM Clients", conn);
                 SQLiteDataReader reader = comm.ExecuteReader();
+                // An open reader keeps a read lock on the file after the connection closes.
+                reader.Close();
                 conn.Close();
             }
 
@@ -379,12 +381,11 @@ namespace Cal.CalDB.SQLite
 
         public ICalibration AddCalibration(TemporaryCalibration calibrationData, string filePath)
         {
-            Calibration_SQLite.CreateNewCalibration(calibrationData, filePath);
-            return null;//updated to new model
+            return GetCalibration(Calibration_SQLite.CreateNewCalibration(calibrationData, filePath));
         }
         public ICalibration GetCalibration(int calibrationID)
         {
-            throw new NotImplementedException();
+            return Calibration_SQLite.GetClient(calibrationID);
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace Cal.CalDB.SQLite
         if (value != _Notes)
         {
           _Notes = value;
-          this.OnPropertyChanged("Description");         
+          this.OnPropertyChanged("Notes");
         }
       }
     }
