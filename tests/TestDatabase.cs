@@ -50,12 +50,47 @@ namespace Cal.CalDB.SQLite.Tests
             return fileName;
         }
 
-        public static object Scalar(string fileName, string sql)
+        /// <summary>
+        /// A new client of the shared source, which starts with a default location, workstation
+        /// and display.
+        /// </summary>
+        public static IClient NewClient(string name)
+        {
+            return Source.AddClient(name, name + " notes", "", new TemporaryAddress { City = name + " City" });
+        }
+
+        /// <summary>
+        /// Records a calibration of the client's selected location, workstation and display.
+        /// </summary>
+        public static ICalibration Record(IClient client, string name)
+        {
+            IClientLocation location = client.SelectedLocation;
+            return Source.AddCalibration(new TemporaryCalibration
+            {
+                Identity = Source.SelectedIdentity,
+                Calibrator = Source.SelectedCalibrator,
+                Client = client,
+                Location = location,
+                Workstation = location.SelectedWorkstation,
+                Display = location.SelectedWorkstation.SelectedDisplay,
+                Name = name
+            }, "");
+        }
+
+        /// <summary>
+        /// The first value the SQL reads from the file, with values bound to @p0, @p1 and on.
+        /// </summary>
+        public static object Scalar(string fileName, string sql, params object[] values)
         {
             using (SQLiteConnection conn = new SQLiteConnection(ConnectionString(fileName)))
+            using (SQLiteCommand command = new SQLiteCommand(sql, conn))
             {
+                for (int i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
                 conn.Open();
-                return new SQLiteCommand(sql, conn).ExecuteScalar();
+                return command.ExecuteScalar();
             }
         }
     }
