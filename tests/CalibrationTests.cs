@@ -66,7 +66,6 @@ namespace Cal.CalDB.SQLite.Tests
         public void EachIdFilterNarrowsWithTextOrWithout()
         {
             CalDB_SQLite_Source source = TestDatabase.Source;
-            Func<int, int, int, int, int, int, string, CalibrationSummary[]> search = source.SearchCalibrations;
             source.AddIdentity("Filter Identity", "", "", "", new TemporaryAddress(), null);
             source.AddCalibrator("Filter Calibrator", "", "", "", null);
             TestDatabase.Record(TestDatabase.NewClient("Filter Client One"), "Wombat One");
@@ -75,7 +74,7 @@ namespace Cal.CalDB.SQLite.Tests
             TestDatabase.Record(TestDatabase.NewClient("Filter Client Two"), "Wombat Two");
             // The entries' IDs are not public, so they are read from the calibration's row.
             int[] ids = new[] { "IdentityID", "CalibratorID", "ClientID", "LocationID", "WorkStationID", "DisplayID" }
-                .Select(column => Convert.ToInt32(TestDatabase.Scalar(TestDatabase.FileName, "SELECT " + column + " FROM Calibrations WHERE CalibrationName = 'Wombat One'")))
+                .Select(column => Convert.ToInt32(TestDatabase.Scalar(TestDatabase.FileName, "SELECT " + column + " FROM Calibrations WHERE CalibrationName = @p0", "Wombat One")))
                 .ToArray();
             int firstID = Search("Wombat").Single(summary => summary.Name == "Wombat One").ID;
 
@@ -86,7 +85,7 @@ namespace Cal.CalDB.SQLite.Tests
                 args[filter] = ids[filter];
                 foreach (string text in new[] { "Wombat", null })
                 {
-                    Assert.Equal(firstID, Assert.Single(search(args[0], args[1], args[2], args[3], args[4], args[5], text)).ID);
+                    Assert.Equal(firstID, Assert.Single(source.SearchCalibrations(args[0], args[1], args[2], args[3], args[4], args[5], text)).ID);
                 }
             }
         }

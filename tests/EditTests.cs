@@ -26,11 +26,11 @@ namespace Cal.CalDB.SQLite.Tests
             display.Notes = "Display Edited";
             Assert.True(identity.SaveChanges() && client.SaveChanges() && location.SaveChanges() && workstation.SaveChanges() && display.SaveChanges());
 
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Identities WHERE IdentityName = 'Ident Edited'"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Clients WHERE Name = 'Client Edit' AND Email = 'edited@example.com'"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM ClientLocations WHERE Notes = 'Location Edited'"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Workstations WHERE Description = 'Workstation Edited'"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Displays WHERE Notes = 'Display Edited'"));
+            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Identities WHERE IdentityName = @p0", "Ident Edited"));
+            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Clients WHERE Name = @p0 AND Email = @p1", "Client Edit", "edited@example.com"));
+            Assert.Equal(1L, Count("SELECT COUNT(*) FROM ClientLocations WHERE Notes = @p0", "Location Edited"));
+            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Workstations WHERE Description = @p0", "Workstation Edited"));
+            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Displays WHERE Notes = @p0", "Display Edited"));
 
             identity.Name = "Ident Unsaved";
             client.Email = "unsaved@example.com";
@@ -53,9 +53,9 @@ namespace Cal.CalDB.SQLite.Tests
             client.SaveChanges();
 
             Assert.NotEqual(oldAddressID, client.Address.AddressID);
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Clients JOIN Addresses USING (AddressID) WHERE Name = 'Client Moves' AND City = 'Moved City'"));
+            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Clients JOIN Addresses USING (AddressID) WHERE Name = @p0 AND City = @p1", "Client Moves", "Moved City"));
             Assert.Equal("Client Moves City", TestDatabase.Scalar(TestDatabase.FileName,
-                "SELECT City FROM Calibrations JOIN Addresses ON Addresses.AddressID = ClientAddressID WHERE CalibrationName = 'Before Move Calibration'"));
+                "SELECT City FROM Calibrations JOIN Addresses ON Addresses.AddressID = ClientAddressID WHERE CalibrationName = @p0", "Before Move Calibration"));
         }
 
         [Fact]

@@ -27,5 +27,16 @@ namespace Cal.CalDB.SQLite.Tests
             Assert.True(display.IsDefault());
             Assert.Same(display, workstation.SelectedDisplay);
         }
+
+        [Fact]
+        public void SecondSourceIsRefused()
+        {
+            Exception refused = Assert.Throws<Exception>(() => new CalDB_SQLite_Source(TestDatabase.NewFile(), new TestLocalizer()));
+
+            Assert.Contains("already been initialized", refused.Message);
+            // The refused construction leaves the first source on its own file.
+            TestDatabase.NewClient("Client After Refusal");
+            Assert.Equal(1L, Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, "SELECT COUNT(*) FROM Clients WHERE Name = @p0", "Client After Refusal")));
+        }
     }
 }

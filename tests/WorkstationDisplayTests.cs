@@ -24,7 +24,7 @@ namespace Cal.CalDB.SQLite.Tests
 
             Assert.DoesNotContain(withDisplay, location.Workstations);
             Assert.Contains(location.SelectedWorkstation, location.Workstations);
-            Assert.Equal(0L, Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, "SELECT COUNT(*) FROM Workstations WHERE Name = 'Booth'")));
+            Assert.Equal(0L, Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, "SELECT COUNT(*) FROM Workstations WHERE Name = @p0", "Booth")));
             Assert.False(location.RemoveWorkstation(withDisplay));
         }
 
@@ -105,15 +105,15 @@ namespace Cal.CalDB.SQLite.Tests
             workstation.SaveChanges();
             display.SaveChanges();
 
-            string workstationXml = (string)TestDatabase.Scalar(TestDatabase.FileName, "SELECT CalibrationTarget FROM Workstations WHERE Name = 'Aux Workstation'");
-            string displayXml = (string)TestDatabase.Scalar(TestDatabase.FileName, "SELECT ConnectXML FROM Displays WHERE Serial = 'Aux Serial'");
+            string workstationXml = (string)TestDatabase.Scalar(TestDatabase.FileName, "SELECT CalibrationTarget FROM Workstations WHERE Name = @p0", "Aux Workstation");
+            string displayXml = (string)TestDatabase.Scalar(TestDatabase.FileName, "SELECT ConnectXML FROM Displays WHERE Serial = @p0", "Aux Serial");
             Assert.IsType<WorkstationAuxData_XML>(CalXML_Writer.XML_StringToObject(typeof(WorkstationAuxData_XML), workstationXml));
             Assert.IsType<DisplayAuxData_XML>(CalXML_Writer.XML_StringToObject(typeof(DisplayAuxData_XML), displayXml));
 
             // A copy of both rows, loaded as the location reloads, reads the stored XML back.
             TestDatabase.Scalar(TestDatabase.FileName,
-                "INSERT INTO Workstations (LocationID, Name, Description, CalibrationTarget) SELECT LocationID, 'Aux Copy', Description, CalibrationTarget FROM Workstations WHERE Name = 'Aux Workstation'; " +
-                "INSERT INTO Displays (WorkstationID, Manufacturer, Model, Serial, Notes, ConnectXML) SELECT last_insert_rowid(), Manufacturer, Model, Serial, Notes, ConnectXML FROM Displays WHERE Serial = 'Aux Serial'");
+                "INSERT INTO Workstations (LocationID, Name, Description, CalibrationTarget) SELECT LocationID, @p0, Description, CalibrationTarget FROM Workstations WHERE Name = @p1; " +
+                "INSERT INTO Displays (WorkstationID, Manufacturer, Model, Serial, Notes, ConnectXML) SELECT last_insert_rowid(), Manufacturer, Model, Serial, Notes, ConnectXML FROM Displays WHERE Serial = @p2", "Aux Copy", "Aux Workstation", "Aux Serial");
             location.CancelChanges();
 
             IWorkstation copy = Assert.Single(location.Workstations, w => w.Name == "Aux Copy");
