@@ -74,7 +74,7 @@ namespace Cal.CalDB.SQLite.Tests
             TestDatabase.Record(TestDatabase.NewClient("Filter Client Two"), "Wombat Two");
             // The entries' IDs are not public, so they are read from the calibration's row.
             int[] ids = new[] { "IdentityID", "CalibratorID", "ClientID", "LocationID", "WorkStationID", "DisplayID" }
-                .Select(column => Convert.ToInt32(TestDatabase.Scalar(TestDatabase.FileName, "SELECT " + column + " FROM Calibrations WHERE CalibrationName = @p0", "Wombat One")))
+                .Select(column => (int)TestDatabase.Number(TestDatabase.FileName, "SELECT " + column + " FROM Calibrations WHERE CalibrationName = @p0", "Wombat One"))
                 .ToArray();
             int firstID = Search("Wombat").Single(summary => summary.Name == "Wombat One").ID;
 

@@ -1,15 +1,9 @@
-using System;
 using Xunit;
 
 namespace Cal.CalDB.SQLite.Tests
 {
     public class EditTests
     {
-        private static long Count(string sql, params object[] values)
-        {
-            return Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, sql, values));
-        }
-
         [Fact]
         public void EditedEntriesAreSavedOrCancelled()
         {
@@ -26,11 +20,11 @@ namespace Cal.CalDB.SQLite.Tests
             display.Notes = "Display Edited";
             Assert.True(identity.SaveChanges() && client.SaveChanges() && location.SaveChanges() && workstation.SaveChanges() && display.SaveChanges());
 
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Identities WHERE IdentityName = @p0", "Ident Edited"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Clients WHERE Name = @p0 AND Email = @p1", "Client Edit", "edited@example.com"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM ClientLocations WHERE Notes = @p0", "Location Edited"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Workstations WHERE Description = @p0", "Workstation Edited"));
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Displays WHERE Notes = @p0", "Display Edited"));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Identities WHERE IdentityName = @p0", "Ident Edited"));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Clients WHERE Name = @p0 AND Email = @p1", "Client Edit", "edited@example.com"));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM ClientLocations WHERE Notes = @p0", "Location Edited"));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Workstations WHERE Description = @p0", "Workstation Edited"));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Displays WHERE Notes = @p0", "Display Edited"));
 
             identity.Name = "Ident Unsaved";
             client.Email = "unsaved@example.com";
@@ -53,7 +47,7 @@ namespace Cal.CalDB.SQLite.Tests
             client.SaveChanges();
 
             Assert.NotEqual(oldAddressID, client.Address.AddressID);
-            Assert.Equal(1L, Count("SELECT COUNT(*) FROM Clients JOIN Addresses USING (AddressID) WHERE Name = @p0 AND City = @p1", "Client Moves", "Moved City"));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Clients JOIN Addresses USING (AddressID) WHERE Name = @p0 AND City = @p1", "Client Moves", "Moved City"));
             Assert.Equal("Client Moves City", TestDatabase.Scalar(TestDatabase.FileName,
                 "SELECT City FROM Calibrations JOIN Addresses ON Addresses.AddressID = ClientAddressID WHERE CalibrationName = @p0", "Before Move Calibration"));
         }
@@ -62,14 +56,14 @@ namespace Cal.CalDB.SQLite.Tests
         public void CancelledAddressComesBackAndAddsNoRowWhenSaved()
         {
             IClient client = TestDatabase.NewClient("Client Stays");
-            long addresses = Count("SELECT COUNT(*) FROM Addresses");
+            long addresses = TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Addresses");
 
             client.Address.City = "Unsaved City";
             client.Address.CancelChanges();
             client.SaveChanges();
 
             Assert.Equal("Client Stays City", client.Address.City);
-            Assert.Equal(addresses, Count("SELECT COUNT(*) FROM Addresses"));
+            Assert.Equal(addresses, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Addresses"));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Cal.CalDB.SQLite.Tests
         {
             CalDB_SQLite_Source source = TestDatabase.Source;
 
-            Assert.Equal(5L, Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, "SELECT VersionNumber FROM Version")));
+            Assert.Equal(5L, TestDatabase.Number(TestDatabase.FileName, "SELECT VersionNumber FROM Version"));
             Assert.Same(TestDatabase.OpenedIdentity, Assert.Single(source.Identities, i => i.Name == "Default_Identity_Name"));
             Assert.Same(TestDatabase.OpenedCalibrator, Assert.Single(source.Calibrators, c => c.Name == "Default_Calibrator_Name"));
             IClient client = Assert.Single(source.Clients, c => c.Name == "Default_Client_Name");
@@ -36,7 +36,7 @@ namespace Cal.CalDB.SQLite.Tests
             Assert.Contains("already been initialized", refused.Message);
             // The refused construction leaves the first source on its own file.
             TestDatabase.NewClient("Client After Refusal");
-            Assert.Equal(1L, Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, "SELECT COUNT(*) FROM Clients WHERE Name = @p0", "Client After Refusal")));
+            Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Clients WHERE Name = @p0", "Client After Refusal"));
         }
     }
 }

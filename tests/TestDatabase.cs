@@ -78,6 +78,14 @@ namespace Cal.CalDB.SQLite.Tests
         }
 
         /// <summary>
+        /// The number the SQL reads from the file, such as a COUNT(*).
+        /// </summary>
+        public static long Number(string fileName, string sql, params object[] values)
+        {
+            return Convert.ToInt64(Scalar(fileName, sql, values));
+        }
+
+        /// <summary>
         /// The first value the SQL reads from the file, with values bound to @p0, @p1 and on.
         /// </summary>
         public static object Scalar(string fileName, string sql, params object[] values)

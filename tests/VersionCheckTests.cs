@@ -14,15 +14,15 @@ namespace Cal.CalDB.SQLite.Tests
 
             Assert.True(DB_VersionCheck.IsCurrent(connectionString));
 
-            Assert.Equal(5L, Convert.ToInt64(TestDatabase.Scalar(fileName, "SELECT VersionNumber FROM Version")));
-            Assert.Equal(6L, Convert.ToInt64(TestDatabase.Scalar(fileName,
+            Assert.Equal(5L, TestDatabase.Number(fileName, "SELECT VersionNumber FROM Version"));
+            Assert.Equal(6L, TestDatabase.Number(fileName,
                 "SELECT COUNT(*) FROM (SELECT name FROM pragma_table_info('Calibrators') UNION ALL SELECT name FROM pragma_table_info('Clients') " +
                 "UNION ALL SELECT name FROM pragma_table_info('Displays') UNION ALL SELECT name FROM pragma_table_info('Identities') " +
-                "UNION ALL SELECT name FROM pragma_table_info('ClientLocations') UNION ALL SELECT name FROM pragma_table_info('Workstations')) WHERE name = 'Active'")));
-            Assert.Equal(3L, Convert.ToInt64(TestDatabase.Scalar(fileName,
-                "SELECT COUNT(*) FROM pragma_table_info('Displays') WHERE name IN ('Row', 'Col', 'WorkstationID')")));
-            Assert.Equal(1L, Convert.ToInt64(TestDatabase.Scalar(fileName, "SELECT COUNT(*) FROM pragma_table_info('Calibrations') WHERE name = 'Path'")));
-            Assert.Equal(1L, Convert.ToInt64(TestDatabase.Scalar(fileName, "SELECT COUNT(*) FROM pragma_table_info('Clients') WHERE name = 'Email'")));
+                "UNION ALL SELECT name FROM pragma_table_info('ClientLocations') UNION ALL SELECT name FROM pragma_table_info('Workstations')) WHERE name = 'Active'"));
+            Assert.Equal(3L, TestDatabase.Number(fileName,
+                "SELECT COUNT(*) FROM pragma_table_info('Displays') WHERE name IN ('Row', 'Col', 'WorkstationID')"));
+            Assert.Equal(1L, TestDatabase.Number(fileName, "SELECT COUNT(*) FROM pragma_table_info('Calibrations') WHERE name = 'Path'"));
+            Assert.Equal(1L, TestDatabase.Number(fileName, "SELECT COUNT(*) FROM pragma_table_info('Clients') WHERE name = 'Email'"));
 
             // A current file is left as it is: the updaters would fail on the columns they added.
             Assert.True(DB_VersionCheck.IsCurrent(connectionString));

@@ -1,4 +1,3 @@
-using System;
 using CalAppPlatform;
 using Xunit;
 
@@ -24,7 +23,7 @@ namespace Cal.CalDB.SQLite.Tests
 
             Assert.DoesNotContain(withDisplay, location.Workstations);
             Assert.Contains(location.SelectedWorkstation, location.Workstations);
-            Assert.Equal(0L, Convert.ToInt64(TestDatabase.Scalar(TestDatabase.FileName, "SELECT COUNT(*) FROM Workstations WHERE Name = @p0", "Booth")));
+            Assert.Equal(0L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Workstations WHERE Name = @p0", "Booth"));
             Assert.False(location.RemoveWorkstation(withDisplay));
         }
 
