@@ -31,6 +31,8 @@ namespace Cal.CalDB.SQLite.Tests
         [Fact]
         public void SecondSourceIsRefused()
         {
+            // The shared source is opened first, whichever test runs first.
+            Assert.NotNull(TestDatabase.Source);
             Exception refused = Assert.Throws<Exception>(() => new CalDB_SQLite_Source(TestDatabase.NewFile(), new TestLocalizer()));
 
             Assert.Contains("already been initialized", refused.Message);
