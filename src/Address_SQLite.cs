@@ -1,5 +1,6 @@
 using Cal.DB;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -41,9 +42,9 @@ namespace Cal.CalDB.SQLite
         }
         private static object cacheSync = new object();//used to only allow one thread to edit the data at any one time
         /// <summary>
-        /// Entries are never removed, so an address stays cached for the life of the process.
+        /// An entry is removed only when its address is saved under a new ID.
         /// </summary>
-        private static Dictionary<int,Address_SQLite> dbCache = new Dictionary<int, Address_SQLite>();//stores addresses prevents database duplication
+        private static ConcurrentDictionary<int, Address_SQLite> dbCache = new ConcurrentDictionary<int, Address_SQLite>();//stores addresses prevents database duplication
 
         public event PropertyChangedEventHandler PropertyChanged;
                 
@@ -248,12 +249,15 @@ namespace Cal.CalDB.SQLite
         public bool SaveChanges()
         {
             // A save inserts a new Addresses row and moves AddressID to it. The previous row stays
-            // in the table, and the cache still holds this object under the ID it was loaded with.
-            // Returns true whether or not anything was written.
+            // in the table, and the cache moves this object to the new ID, so the old ID loads
+            // the old row again. Returns true whether or not anything was written.
             if (IsModified)
             {
                 TemporaryAddress tempAddress = ToTemporaryAddress();
+                int loadedAddressID = AddressID;
                 AddressID = CreateAddress(tempAddress);
+                dbCache.TryRemove(loadedAddressID, out _);
+                dbCache[AddressID] = this;
                 IsModified = false;
             }
             return true;

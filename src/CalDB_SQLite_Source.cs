@@ -41,8 +41,8 @@ namespace Cal.CalDB.SQLite
                 // Running a query against Clients makes construction fail early if the file cannot
                 // be opened or has no Clients table; no rows are read.
                 conn.Open();
-                SQLiteCommand comm = new SQLiteCommand("SELECT * FROM Clients", conn);
-                SQLiteDataReader reader = comm.ExecuteReader();
+                using SQLiteCommand comm = new SQLiteCommand("SELECT * FROM Clients", conn);
+                using SQLiteDataReader reader = comm.ExecuteReader();
                 // An open reader keeps a read lock on the file after the connection closes.
                 reader.Close();
                 conn.Close();

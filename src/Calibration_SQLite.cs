@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -50,7 +51,7 @@ namespace Cal.CalDB.SQLite
         public string PostNotes { get; private set; }
 
         private static object cacheSync = new object();
-        private static Dictionary<int, Calibration_SQLite> dbCache = new Dictionary<int, Calibration_SQLite>();
+        private static ConcurrentDictionary<int, Calibration_SQLite> dbCache = new ConcurrentDictionary<int, Calibration_SQLite>();
         /// <summary>
         /// Returns the shared instance for ID and loads it on first request. If the row is missing,
         /// the constructor throws before the cache is written. Nothing is stored, so a later call

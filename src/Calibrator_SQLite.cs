@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -24,7 +25,7 @@ namespace Cal.CalDB.SQLite
     public int ID { get; private set; }
 
     private static object cacheSync = new object();
-    private static Dictionary<int, Calibrator_SQLite> dbCache = new Dictionary<int, Calibrator_SQLite>();
+    private static ConcurrentDictionary<int, Calibrator_SQLite> dbCache = new ConcurrentDictionary<int, Calibrator_SQLite>();
 
     public event PropertyChangedEventHandler PropertyChanged;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
@@ -16,7 +17,7 @@ namespace Cal.CalDB.SQLite
     public class ClientLocation_SQLite : IClientLocation, ICalDataSourceProvider, INotifyPropertyChanged
     {
         private static object cacheSync = new object();
-        private static Dictionary<int, ClientLocation_SQLite> dbCache = new Dictionary<int, ClientLocation_SQLite>();
+        private static ConcurrentDictionary<int, ClientLocation_SQLite> dbCache = new ConcurrentDictionary<int, ClientLocation_SQLite>();
         internal readonly int ID;
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -18,7 +19,7 @@ namespace Cal.CalDB.SQLite
         internal readonly int ID;
 
         private static object cacheSync = new object();
-        private static Dictionary<int, Client_SQLite> dbCache = new Dictionary<int, Client_SQLite>();
+        private static ConcurrentDictionary<int, Client_SQLite> dbCache = new ConcurrentDictionary<int, Client_SQLite>();
 
         /// <summary>
         /// Returns the shared instance for ID and loads it on first request. A missing row throws

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
@@ -16,7 +17,7 @@ namespace Cal.CalDB.SQLite
     public class Display_SQLite : IDisplays, ICalDataSourceProvider, System.ComponentModel.INotifyPropertyChanged
     {
         private static object cacheSync = new object();
-        private static Dictionary<int, Display_SQLite> dbCache = new Dictionary<int, Display_SQLite>();
+        private static ConcurrentDictionary<int, Display_SQLite> dbCache = new ConcurrentDictionary<int, Display_SQLite>();
         internal readonly int ID;
 
         internal static Display_SQLite GetDisplay(int ID)
@@ -277,7 +278,7 @@ namespace Cal.CalDB.SQLite
 
         /// <summary>
         /// Any exception gives false. Deleting an ID that has no row still returns true. The cached
-        /// instance stays in dbCache, so GetDisplay with the same ID still returns it.
+        /// instance leaves dbCache, so a later row with the same ID loads anew.
         /// </summary>
         internal static bool RemoveDisplay(int ID)
         {
@@ -292,6 +293,7 @@ namespace Cal.CalDB.SQLite
                     dbCommand.ExecuteNonQuery();
                     conn.Close();
                 }
+                dbCache.TryRemove(ID, out _);
             }
             catch
             {

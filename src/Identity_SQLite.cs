@@ -1,6 +1,7 @@
 namespace Cal.CalDB.SQLite
 {
 	using System;
+	using System.Collections.Concurrent;
 	using System.Collections.Generic;
 	using System.Drawing;
 	using System.Linq;
@@ -35,7 +36,7 @@ namespace Cal.CalDB.SQLite
 		#region Instance retreival
 
 		private static object cacheSync = new object();
-		private static Dictionary<int, Identity_SQLite> dbCache = new Dictionary<int, Identity_SQLite>();
+		private static ConcurrentDictionary<int, Identity_SQLite> dbCache = new ConcurrentDictionary<int, Identity_SQLite>();
 
 		/// <summary>
 		/// The key is checked a second time inside the lock so that two threads missing the cache
@@ -151,12 +152,15 @@ namespace Cal.CalDB.SQLite
 			this.Email = result.Rows[0]["Email"].ToString();
 			this.Notes = result.Rows[0]["Notes"].ToString();
 
-			// A NULL column arrives as DBNull rather than byte[], so it is skipped. On a reload,
-			// Logo then keeps whatever image it already held.
+			// A NULL column arrives as DBNull rather than byte[], and stands for no logo.
 			object imageobj = result.Rows[0]["Image"];
 			if (imageobj.GetType() == typeof(byte[]))
 			{
 				this.Logo = ImageByteConverter.GetImageEX((byte[])imageobj);
+			}
+			else
+			{
+				this.Logo = null;
 			}
 
 			int addressID = Convert.ToInt32(result.Rows[0]["AddressID"]);
@@ -171,7 +175,7 @@ namespace Cal.CalDB.SQLite
 
 			using (SQLiteConnection dbConn = new SQLiteConnection(CalDB_SQLite_Source.ConnectionString))
 			{
-				SQLiteCommand dbCommand = new SQLiteCommand(
+				using SQLiteCommand dbCommand = new SQLiteCommand(
 					"UPDATE Identities SET IdentityName=@Name, WebsiteURL=@URL, Email=@Email, Notes=@Notes, AddressID=@AddressID, Image=@Image " +
 					"WHERE IdentityID=" + this.ID, dbConn);
 
@@ -215,7 +219,7 @@ namespace Cal.CalDB.SQLite
 
 			using (SQLiteConnection dbConn = new SQLiteConnection(CalDB_SQLite_Source.ConnectionString))
 			{
-				SQLiteCommand dbCommand = new SQLiteCommand(
+				using SQLiteCommand dbCommand = new SQLiteCommand(
 					"INSERT INTO Identities (IdentityName, WebsiteURL, Email, AddressID, Notes, Image) VALUES (@Name, @URL, @Email, @AddressID, @Notes, @Image)", dbConn);
 
 				dbCommand.Parameters.Add(new SQLiteParameter("@Name", DbType.String) { Value = Name });
@@ -231,7 +235,8 @@ namespace Cal.CalDB.SQLite
 				dbCommand.ExecuteNonQuery();
 				// last_insert_rowid is per connection, so it has to run on this open connection
 				// right after the insert.
-				result = Convert.ToInt32((long)new SQLiteCommand("Select last_insert_rowid();", dbConn).ExecuteScalar());
+				using SQLiteCommand rowidCommand = new SQLiteCommand("Select last_insert_rowid();", dbConn);
+				result = Convert.ToInt32((long)rowidCommand.ExecuteScalar());
 				dbConn.Close();
 			}
 

@@ -1,6 +1,7 @@
 namespace Cal.CalDB.SQLite
 {
 	using System;
+	using System.Collections.Concurrent;
 	using System.Collections.Generic;
 	using System.Data;
 	using System.Data.SQLite;
@@ -32,7 +33,7 @@ namespace Cal.CalDB.SQLite
 		#region Instance retreival
 
 		private static object cacheSync = new object();
-		private static Dictionary<int, Workstation_SQLite> dbCache = new Dictionary<int, Workstation_SQLite>();
+		private static ConcurrentDictionary<int, Workstation_SQLite> dbCache = new ConcurrentDictionary<int, Workstation_SQLite>();
 
 		/// <summary>
 		/// The second check under the lock stops two threads from constructing the same ID. An
@@ -309,7 +310,8 @@ namespace Cal.CalDB.SQLite
 		}
 
 		/// <summary>
-		/// Any exception is reported as false. Only the Workstations row is deleted here.
+		/// Any exception is reported as false. Only the Workstations row is deleted here, and its
+		/// instance leaves the cache.
 		/// </summary>
 		internal static bool DeleteWorkstation(int ID)
 		{
@@ -325,6 +327,7 @@ namespace Cal.CalDB.SQLite
 					dbCommand.ExecuteScalar();
 					dbConn.Close();
 				}
+				dbCache.TryRemove(ID, out _);
 			}
 			catch
 			{

@@ -50,6 +50,8 @@ namespace Cal.CalDB.SQLite.Tests
             Assert.Equal(1L, TestDatabase.Number(TestDatabase.FileName, "SELECT COUNT(*) FROM Clients JOIN Addresses USING (AddressID) WHERE Name = @p0 AND City = @p1", "Client Moves", "Moved City"));
             Assert.Equal("Client Moves City", TestDatabase.Scalar(TestDatabase.FileName,
                 "SELECT City FROM Calibrations JOIN Addresses ON Addresses.AddressID = ClientAddressID WHERE CalibrationName = @p0", "Before Move Calibration"));
+            // The moved address is the one a later calibration loads, not a second copy.
+            Assert.Same(client.Address, TestDatabase.Record(client, "After Move Calibration").ClientAddress);
         }
 
         [Fact]

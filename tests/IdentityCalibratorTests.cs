@@ -27,6 +27,12 @@ namespace Cal.CalDB.SQLite.Tests
             IIdentity identity = TestDatabase.Source.AddIdentity("Ident No Logo", "", "", "", new TemporaryAddress(), null);
 
             Assert.Null(identity.Logo);
+
+            // A NULL Image column means no logo too, so cancelling drops an unsaved one.
+            TestDatabase.Scalar(TestDatabase.FileName, "UPDATE Identities SET Image = NULL WHERE IdentityName = @p0", "Ident No Logo");
+            identity.Logo = new Bitmap(3, 3);
+            identity.CancelChanges();
+            Assert.Null(identity.Logo);
         }
 
         [Fact]
