@@ -114,7 +114,7 @@ namespace Cal.CalDB.SQLite
             }
 
             //get items
-            Calibration_SQLite calibration = Calibration_SQLite.GetClient(Convert.ToInt32(dt.Rows[0]["CalibrationID"]));
+            Calibration_SQLite calibration = Calibration_SQLite.GetCalibration(Convert.ToInt32(dt.Rows[0]["CalibrationID"]));
 
             SelectedIdentity = calibration.Identity;
             SelectedCalibrator = calibration.Calibrator;
@@ -385,7 +385,7 @@ namespace Cal.CalDB.SQLite
         }
         public ICalibration GetCalibration(int calibrationID)
         {
-            return Calibration_SQLite.GetClient(calibrationID);
+            return Calibration_SQLite.GetCalibration(calibrationID);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Cal.CalDB.SQLite
 {
     /// <summary>
     /// Read-only view of one row in Calibrations. Each referenced record is resolved through its
-    /// own cache. Instances come only from GetClient, so a cached instance keeps the values read
+    /// own cache. Instances come only from GetCalibration, so a cached instance keeps the values read
     /// when it was first loaded.
     /// </summary>
     public class Calibration_SQLite : ICalibration, ICalDataSourceProvider, INotifyPropertyChanged
@@ -57,7 +57,7 @@ namespace Cal.CalDB.SQLite
         /// the constructor throws before the cache is written. Nothing is stored, so a later call
         /// tries the load again.
         /// </summary>
-        internal static Calibration_SQLite GetClient(int ID)
+        internal static Calibration_SQLite GetCalibration(int ID)
         {
             // if the entry is not in the cache, aquire a lock and check again, then create
             if (!dbCache.ContainsKey(ID))
@@ -83,7 +83,7 @@ namespace Cal.CalDB.SQLite
         /// <summary>
         /// Inserts a row and returns its new CalibrationID. Every reference in calData must be the
         /// SQLite implementation. The casts use "as", so any other type gives null and reading ID
-        /// throws NullReferenceException. The new row is not cached here; GetClient loads it on
+        /// throws NullReferenceException. The new row is not cached here; GetCalibration loads it on
         /// demand.
         /// </summary>
         internal static int CreateNewCalibration(TemporaryCalibration calData, string Path)
