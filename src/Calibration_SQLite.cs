@@ -121,7 +121,7 @@ namespace Cal.CalDB.SQLite
                 // last_insert_rowid is tracked per connection, so it must run on this same open
                 // connection right after the insert. Convert.ToInt32 throws OverflowException once
                 // the rowid passes Int32.MaxValue.
-                calibrationID = Convert.ToInt32((Int64) new SQLiteCommand("Select last_insert_rowid();", dbConnection).ExecuteScalar());
+                calibrationID = Convert.ToInt32(new SQLiteCommand("Select last_insert_rowid();", dbConnection).ExecuteScalar());
 
                 dbConnection.Close();
             }
@@ -200,7 +200,7 @@ namespace Cal.CalDB.SQLite
         {
             PropertyChangedEventHandler eventHandler = this.PropertyChanged;
             if (eventHandler != null)
-                eventHandler((object) this, new PropertyChangedEventArgs(propertyName));
+                eventHandler(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public string[] PropertyNames

@@ -191,7 +191,7 @@ namespace Cal.CalDB.SQLite
     {
       PropertyChangedEventHandler eventHandler = this.PropertyChanged;
       if (eventHandler != null)
-        eventHandler((object) this, new PropertyChangedEventArgs(propertyName));
+        eventHandler(this, new PropertyChangedEventArgs(propertyName));
     }
 
     internal static int CreateNewCalibrator(string Name, string Phone, string Email, string Notes, Image Image)
@@ -215,7 +215,7 @@ namespace Cal.CalDB.SQLite
 
         // Must run on the same connection right after the insert, because last_insert_rowid is per
         // connection.
-        calibratorID = Convert.ToInt32((Int64) new SQLiteCommand("Select last_insert_rowid();", dbConnection).ExecuteScalar());
+        calibratorID = Convert.ToInt32(new SQLiteCommand("Select last_insert_rowid();", dbConnection).ExecuteScalar());
 
         dbConnection.Close();
       }

@@ -36,8 +36,8 @@ namespace Cal.CalDB.SQLite
                     if (!dbCache.ContainsKey(ID))
                     {
                         //need to construct, it's not in the cache
-                        ClientLocation_SQLite newAddress = new ClientLocation_SQLite(ID);//construct the client location
-                        dbCache[ID] = newAddress;
+                        ClientLocation_SQLite newLocation = new ClientLocation_SQLite(ID);//construct the client location
+                        dbCache[ID] = newLocation;
                     }
                 }
             }
@@ -211,7 +211,7 @@ namespace Cal.CalDB.SQLite
                 command.ExecuteNonQuery();
                 // last_insert_rowid is per connection, so it must run on the same open connection
                 // as the INSERT.
-                locationID = Convert.ToInt32((Int64)(new SQLiteCommand("Select last_insert_rowid();", conn)).ExecuteScalar());
+                locationID = Convert.ToInt32(new SQLiteCommand("Select last_insert_rowid();", conn).ExecuteScalar());
                 conn.Close();
             }
             ClientLocation_SQLite clientLoc = ClientLocation_SQLite.GetLocation(locationID);

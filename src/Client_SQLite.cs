@@ -201,7 +201,7 @@ namespace Cal.CalDB.SQLite
         {
             PropertyChangedEventHandler eventHandler = this.PropertyChanged;
             if (eventHandler != null)
-                eventHandler((object) this, new PropertyChangedEventArgs(propertyName));
+                eventHandler(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace Cal.CalDB.SQLite
 
                 command.ExecuteNonQuery();
 
-                clientID = Convert.ToInt32((Int64)new SQLiteCommand("Select last_insert_rowid();", dbConnection).ExecuteScalar());
+                clientID = Convert.ToInt32(new SQLiteCommand("Select last_insert_rowid();", dbConnection).ExecuteScalar());
 
                 dbConnection.Close();
             }

@@ -270,7 +270,7 @@ namespace Cal.CalDB.SQLite
                 
                 // last_insert_rowid is per connection, so it must run before the connection
                 // closes.
-                displayID = Convert.ToInt32((Int64)(new SQLiteCommand("Select last_insert_rowid();", conn)).ExecuteScalar());
+                displayID = Convert.ToInt32(new SQLiteCommand("Select last_insert_rowid();", conn).ExecuteScalar());
                 conn.Close();
             }
             return displayID;
@@ -320,7 +320,7 @@ namespace Cal.CalDB.SQLite
 
         /// <summary>
         /// Runs a query on every call. Returns true only when no Calibrations rows refer to this
-        /// display. SQLite returns COUNT(*) as Int64, hence the cast.
+        /// display.
         /// </summary>
         public bool IsRemovable()
         {
@@ -331,7 +331,7 @@ namespace Cal.CalDB.SQLite
                 dbCommand.Parameters.Add(new SQLiteParameter("@DisplayID", DbType.Int64) { Value = ID });
                 conn.Open();
 
-                Calibrations = Convert.ToInt32((Int64)dbCommand.ExecuteScalar());
+                Calibrations = Convert.ToInt32(dbCommand.ExecuteScalar());
                 conn.Close();                
             }
 

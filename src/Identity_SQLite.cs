@@ -236,7 +236,7 @@ namespace Cal.CalDB.SQLite
 				// last_insert_rowid is per connection, so it has to run on this open connection
 				// right after the insert.
 				using SQLiteCommand rowidCommand = new SQLiteCommand("Select last_insert_rowid();", dbConn);
-				result = Convert.ToInt32((long)rowidCommand.ExecuteScalar());
+				result = Convert.ToInt32(rowidCommand.ExecuteScalar());
 				dbConn.Close();
 			}
 

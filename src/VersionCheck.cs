@@ -213,9 +213,9 @@ namespace Cal.CalDB.SQLite
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string foo = ex.Message;//no version exists
+                //no version exists
                 return null;
             }
         }

@@ -180,11 +180,9 @@ namespace Cal.CalDB.SQLite
 			this.AuxData = new WorkstationAuxData(xmlAux);
 
 			var result_Displays = new List<IDisplays>();
-			foreach (DataRow dr2 in dtDisplays.Rows)
+			foreach (DataRow row in dtDisplays.Rows)
 			{
-				var displayIdValue = dr2[0];
-
-				Display_SQLite display = Display_SQLite.GetDisplay(Convert.ToInt32(displayIdValue));
+				Display_SQLite display = Display_SQLite.GetDisplay(Convert.ToInt32(row[0]));
 				result_Displays.Add(display);
 			}
 
@@ -295,7 +293,7 @@ namespace Cal.CalDB.SQLite
 				dbCommand.ExecuteNonQuery();
 				// Must run on the same connection as the insert, since last_insert_rowid is per
 				// connection.
-				result = Convert.ToInt32((long)new SQLiteCommand("Select last_insert_rowid();", dbConn).ExecuteScalar());
+				result = Convert.ToInt32(new SQLiteCommand("Select last_insert_rowid();", dbConn).ExecuteScalar());
 				dbConn.Close();
 			}
 
@@ -405,14 +403,13 @@ namespace Cal.CalDB.SQLite
 				dbCommand.Parameters.Add(new SQLiteParameter("@WorkStationID", DbType.Int64) { Value = this.ID });
 
 				dbConn.Open();
-				// COUNT(*) comes back from SQLite as long.
-				records_count = Convert.ToInt32((long)dbCommand.ExecuteScalar());
+				records_count = Convert.ToInt32(dbCommand.ExecuteScalar());
 				dbConn.Close();
 			}
 
 			//The records_count can only return 0 or more .
 			//Returns false if the workstation is used in a calibration 
-			return (records_count == 0) ? true : false;
+			return records_count == 0;
 		}
 
 		/// <summary>
